@@ -417,7 +417,7 @@ namespace IxveVex.Interface
         {
             string tableName = GetTableName<T>();
             string selectCommand = GetSelectCommand<T>(sqlWhereText, false);
-            return ExecuteAsEntityList<T>(selectCommand, false, parameters);
+            return ExecuteAsEntityList<T>(selectCommand, parameters);
         }
 
         public List<T> GetBySQL<T>(string sqlWhereText, params object[] parameters) where T : class, new()

@@ -18,8 +18,7 @@ namespace IxveVex.Oracle
         OracleConnection _conn = new OracleConnection();
         public OracleHelper()
         {
-            // This constructor reads the SQLite connection setting, not connectionStringForOracle.
-            _conn.ConnectionString = Config.connectionStringForSQLite;
+            _conn.ConnectionString = Config.connectionStringForOracle;
         }
         #endregion
 
