@@ -104,9 +104,8 @@ namespace DoBox
             // The edit form opens over the window's main grid rather than inside this row.
             RemindAdd remindAdd = new RemindAdd(_viewModel, _remindWindow.plMain, _doItem);
             Storyboards storyboards = new Storyboards(remindAdd);
-            // The slide starts from this row's Height. If Height was never set it is NaN, unlike
-            // the window's own Height.
-            storyboards.Move(new Thickness(0, this.Height, 0, 0), new Thickness(0));
+            // The slide starts one window height below, as the add form's does.
+            storyboards.Move(new Thickness(0, _remindWindow.Height, 0, 0), new Thickness(0));
             _remindWindow.plMain.Children.Add(remindAdd);
         }
 
