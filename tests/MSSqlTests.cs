@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Data.SqlClient;
 using System.Net;
 using System.Net.Sockets;
 using IxveVex;
@@ -39,41 +39,22 @@ namespace Tests
             Assert.Equal("Id", db.GetKeyFieldName<Dept>());
             db.ExecuteNonQuery("CREATE TABLE NoKey (Name NVARCHAR(10))");
             Assert.Contains("NoKey", Assert.Throws<Exception>(() => db.GetKeyFieldName("NoKey")).Message);
+            Assert.Throws<SqlException>(() => db.ExecuteNonQuery("INSERT INTO Missing VALUES (1)"));
 
-            Assert.True(db.Insert(new Dept { Id = 1, Title = "Sales" }));
-            Dept dept = db.GetBySQL<Dept>("Title = @Title", new Parameter("Title", "Sales")).Single();
-            dept.Title = "Support";
-            Assert.True(db.Update(dept));
-            Assert.Equal("Support", db.GetBySQL<Dept>("Id = @Id", 1).Single().Title);
-            Assert.True(db.Delete<Dept>(1));
-            Assert.Empty(db.GetBySQL<Dept>());
+            TestDb.DeptRoundTrip(db);
         }
 
         [Fact]
         public void TransactionsCommitAndRollBack()
         {
-            MSSqlDBHelper db = DBHelper.GetMSSqlDBHelper(_connectionString);
-            db.TransactionBegin();
-            db.Insert(new Dept { Id = 1, Title = "Kept" });
-            Assert.Equal("Kept", db.GetBySQL<Dept>("Id = @Id", 1).Single().Title);
-            db.TransactionCommit();
-
-            db.TransactionBegin();
-            db.Insert(new Dept { Id = 2, Title = "Dropped" });
-            db.Update(new Dept { Id = 1, Title = "Changed" });
-            db.TransactionRollBack();
-
-            Assert.Equal("Kept", DBHelper.GetMSSqlDBHelper(_connectionString).GetBySQL<Dept>().Single().Title);
+            TestDb.CommitAndRollBack(DBHelper.GetMSSqlDBHelper(_connectionString), DBHelper.GetMSSqlDBHelper(_connectionString));
         }
 
         [Fact]
         public void TransactionMisuseAndConnectionState()
         {
             MSSqlDBHelper db = DBHelper.GetMSSqlDBHelper(_connectionString);
-            Assert.Equal("未绑定事务，无法执行该方法", Assert.Throws<Exception>(() => db.TransactionCommit()).Message);
-            db.TransactionBegin();
-            Assert.Equal("事务正在进行中，无法重复执行。", Assert.Throws<Exception>(() => db.TransactionBegin()).Message);
-            db.TransactionRollBack();
+            TestDb.TransactionMisuseRefused(db);
             Assert.True(db.TestConnectionState());
 
             TcpListener unused = new TcpListener(IPAddress.Loopback, 0);

@@ -1,4 +1,3 @@
-using System.Linq;
 using IxveVex;
 using IxveVex.Oracle;
 using Xunit;
@@ -16,13 +15,7 @@ namespace Tests
             db.ExecuteNonQuery("CREATE TABLE Dept (Id INTEGER PRIMARY KEY, Title NVARCHAR(50))");
             Assert.Equal("Id", db.GetKeyFieldName<Dept>());
 
-            Assert.True(db.Insert(new Dept { Id = 3, Title = "Sales" }));
-            Dept dept = db.GetBySQL<Dept>("Title = @Title", new Parameter("Title", "Sales")).Single();
-            dept.Title = "Support";
-            Assert.True(db.Update(dept));
-            Assert.Equal("Support", db.GetBySQL<Dept>("Id = @Id", 3).Single().Title);
-            Assert.True(db.Delete<Dept>(3));
-            Assert.Empty(db.GetBySQL<Dept>());
+            TestDb.DeptRoundTrip(db);
             Assert.Equal(0L, DBHelper.GetDBHelper().ExecuteScalar("SELECT COUNT(*) FROM sqlite_master"));
         }
     }
