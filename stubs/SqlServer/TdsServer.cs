@@ -107,20 +107,21 @@ CREATE TEMP VIEW sysindexkeys AS
             using (_client)
             using (_database = new SQLiteConnection("Data Source=" + _databaseFile))
             {
-                _stream = _client.GetStream();
-                _database.Open();
-                using (SQLiteCommand views = new SQLiteCommand(CatalogViews, _database))
-                    views.ExecuteNonQuery();
                 try
                 {
+                    _stream = _client.GetStream();
+                    _database.Open();
+                    using (SQLiteCommand views = new SQLiteCommand(CatalogViews, _database))
+                        views.ExecuteNonQuery();
                     byte type, status;
                     byte[] message;
                     while (ReadMessage(out type, out status, out message))
                         Send(Answer(type, status, new TdsReader(message)));
                 }
-                catch (IOException)
+                catch (Exception)
                 {
-                    // The client went away.
+                    // The client went away, or the session can't go on: only this session ends, not
+                    // the process that runs the server.
                 }
             }
         }
