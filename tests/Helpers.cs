@@ -1,5 +1,6 @@
 // Test helpers: mapped classes, a fresh SQLite file for each test, and the steps that every helper's tests share.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IxveVex;
@@ -43,6 +44,14 @@ namespace Tests
         public Dept Dept { get; set; }
     }
 
+    public enum Priority { Low, High }
+
+    public class Ticket
+    {
+        public long Id { get; set; }
+        public Priority Priority { get; set; }
+    }
+
     public static class TestDb
     {
         public static string NewFile(string extension)
@@ -61,10 +70,14 @@ namespace Tests
 
         public const string PersonTable = "CREATE TABLE Person (Id INTEGER PRIMARY KEY, Name TEXT, Age INTEGER)";
 
-        /// <summary>Insert, GetBySQL with a parameter, Update and Delete of a Dept, on a Dept table with an INTEGER key.</summary>
+        /// <summary>Insert, the first column as strings, GetBySQL with a parameter, Update and Delete of a Dept, on a Dept table with an INTEGER key.</summary>
         public static void DeptRoundTrip(IDBHelper db)
         {
             Assert.True(db.Insert(new Dept { Id = 1, Title = "Sales" }));
+            Assert.True(db.Insert(new Dept { Id = 2 }));
+            Assert.Equal(new List<string> { "Sales" }, db.ExecuteAsStringList("SELECT Title FROM Dept ORDER BY Id"));
+            Assert.Equal(new List<string> { "1", "2" }, db.ExecuteAsStringList("SELECT Id FROM Dept ORDER BY Id"));
+            Assert.True(db.Delete<Dept>(2));
             Dept dept = db.GetBySQL<Dept>("Title = @Title", new Parameter("Title", "Sales")).Single();
             dept.Title = "Support";
             Assert.True(db.Update(dept));
@@ -73,12 +86,14 @@ namespace Tests
             Assert.Empty(db.GetBySQL<Dept>());
         }
 
-        /// <summary>A committed insert stays and a rolled back insert and update do not; other is a second helper on the same database.</summary>
+        /// <summary>A committed insert stays, through a string list and a connection test inside the transaction, and a rolled back insert and update do not; other is a second helper on the same database.</summary>
         public static void CommitAndRollBack<THelper>(THelper db, THelper other) where THelper : IDBHelper, ITransaction
         {
             db.TransactionBegin();
             db.Insert(new Dept { Id = 1, Title = "Kept" });
             Assert.Equal("Kept", db.GetBySQL<Dept>("Id = @Id", 1).Single().Title);
+            Assert.Equal(new List<string> { "Kept" }, db.ExecuteAsStringList("SELECT Title FROM Dept"));
+            Assert.True(db.TestConnectionState());
             db.TransactionCommit();
 
             db.TransactionBegin();

@@ -22,6 +22,7 @@ namespace Tests
             DataTable table = _db.ExecuteAsDataTable("SELECT Name FROM T WHERE Id > @Id", 1);
             Assert.Equal("two", table.Rows.Cast<DataRow>().Single()["Name"]);
             Assert.Equal(new List<string> { "one", "two" }, _db.ExecuteAsStringList("SELECT Name FROM T ORDER BY Id"));
+            Assert.Equal(new List<string> { "1", "2" }, _db.ExecuteAsStringList("SELECT Id FROM T ORDER BY Id"));
             Assert.Equal("two", _db.ExecuteScalar("SELECT Name FROM T WHERE Id = @Id", new Parameter("Id", 2)));
 
             Exception refused = Assert.Throws<Exception>(() => _db.ExecuteNonQuery("INSERT INTO T (Id, Name) VALUES (@a, @b)", 3));
@@ -38,6 +39,7 @@ namespace Tests
             List<Person> older = _db.ExecuteAsEntityList<Person>("SELECT Id AS t_Main_Id, Name AS t_Main_Name, Age AS t_Main_Age FROM Person WHERE Age > @Age", 26);
             Assert.Equal("Alice", older.Single().Name);
             Assert.Equal(30, older.Single().Age);
+            Assert.Equal("Alice", _db.ExecuteAsEntityList<Person>("SELECT * FROM Person WHERE Age > @Age", 26).Single().Name);
 
             Assert.Equal("Bob", _db.GetBySQL<Person>("Age < @Age", 26).Single().Name);
             Person bob = _db.GetBySQL<Person>("Name = @Name", new Parameter("Name", "Bob")).Single();
@@ -63,6 +65,19 @@ namespace Tests
             Employee keyOnly = _db.GetBySQL<Employee>(false).Single();
             Assert.Equal(7L, keyOnly.Dept.Id);
             Assert.Null(keyOnly.Dept.Title);
+        }
+
+        [Fact]
+        public void EnumPropertiesAreStoredAndLoaded()
+        {
+            _db.ExecuteNonQuery("CREATE TABLE Ticket (Id INTEGER PRIMARY KEY, Priority INTEGER)");
+            Ticket ticket = new Ticket { Id = 1, Priority = Priority.High };
+            Assert.True(_db.Insert(ticket));
+            Assert.Equal(Priority.High, _db.GetBySQL<Ticket>(true).Single().Priority);
+
+            ticket.Priority = Priority.Low;
+            Assert.True(_db.Update(ticket));
+            Assert.Equal(Priority.Low, _db.GetBySQL<Ticket>().Single().Priority);
         }
 
         [Fact]

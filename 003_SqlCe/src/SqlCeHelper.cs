@@ -76,14 +76,20 @@ namespace SqlCe
             if (_sqlTran==null)
             {
                 ConnectionOpen();
-                SqlCeCommand  cmd = new SqlCeCommand(sqlCommand, _conn);
-                AddParameter(cmd, parameters);
-                SqlCeDataAdapter da = new SqlCeDataAdapter(cmd);
-                // AddWithKey makes Fill load key information, which GetKeyFieldName depends on
-                // through dt.PrimaryKey.
-                da.MissingSchemaAction = MissingSchemaAction.AddWithKey;
-                da.Fill(dt);
-                ConnectionClose();
+                try
+                {
+                    SqlCeCommand  cmd = new SqlCeCommand(sqlCommand, _conn);
+                    AddParameter(cmd, parameters);
+                    SqlCeDataAdapter da = new SqlCeDataAdapter(cmd);
+                    // AddWithKey makes Fill load key information, which GetKeyFieldName depends on
+                    // through dt.PrimaryKey.
+                    da.MissingSchemaAction = MissingSchemaAction.AddWithKey;
+                    da.Fill(dt);
+                }
+                finally
+                {
+                    ConnectionClose();
+                }
                 return dt;
             }
             else
@@ -111,17 +117,24 @@ namespace SqlCe
         {
             List<string> list = new List<string>();
             DataTable dt = new DataTable();
-            // This method never attaches _sqlTran, and it closes the connection afterwards, so
-            // calling it during a transaction is not covered by the transaction.
+            // During a transaction the command enlists in _sqlTran and the connection stays open.
+            // NULL cells are skipped and other values are turned into strings.
             ConnectionOpen();
-            var cmd = new SqlCeCommand(commandText, _conn);
-            AddParameter(cmd, parameters);
-            SqlCeDataReader reader = cmd.ExecuteReader();
-            dt.Load(reader);
-            reader.Close();
-            ConnectionClose();
+            try
+            {
+                var cmd = new SqlCeCommand(commandText, _conn);
+                cmd.Transaction = _sqlTran;
+                AddParameter(cmd, parameters);
+                SqlCeDataReader reader = cmd.ExecuteReader();
+                dt.Load(reader);
+                reader.Close();
+            }
+            finally
+            {
+                if (_sqlTran == null) ConnectionClose();
+            }
             foreach (DataRow dr in dt.Rows)
-                list.Add((string)dr[0]);
+                if (dr[0] != DBNull.Value) list.Add(dr[0].ToString());
             return list;
         }
         /// <summary>
@@ -136,10 +149,16 @@ namespace SqlCe
             {
                 result = 0;
                 ConnectionOpen();
-                var cmd = new SqlCeCommand(commandText, _conn);
-                AddParameter(cmd, parameters);
-                result = cmd.ExecuteNonQuery();
-                ConnectionClose();
+                try
+                {
+                    var cmd = new SqlCeCommand(commandText, _conn);
+                    AddParameter(cmd, parameters);
+                    result = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    ConnectionClose();
+                }
                 return result;
             }
             else
@@ -164,10 +183,16 @@ namespace SqlCe
             {
                 result = null;
                 ConnectionOpen();
-                var cmd = new SqlCeCommand(commandText, _conn);
-                AddParameter(cmd, parameters);
-                result = cmd.ExecuteScalar();
-                ConnectionClose();
+                try
+                {
+                    var cmd = new SqlCeCommand(commandText, _conn);
+                    AddParameter(cmd, parameters);
+                    result = cmd.ExecuteScalar();
+                }
+                finally
+                {
+                    ConnectionClose();
+                }
                 return result;
             }
             else
@@ -187,11 +212,12 @@ namespace SqlCe
         public override bool TestConnectionState()
         {
             
-            // Any failure to open is reported as false and is not rethrown.
+            // Any failure to open is reported as false and is not rethrown. A transaction's
+            // connection is left open.
             try
             {
                 ConnectionOpen();
-                ConnectionClose();
+                if (_sqlTran == null) ConnectionClose();
                 return true;
             }
             catch

@@ -15,7 +15,16 @@ namespace SQLiteHandOn
 
         public ConnectionState State { get { return Inner.State; } }
 
-        public void Open() { Inner.Open(); }
+        /// <summary>Temporary views made on every open that answer a provider's catalog queries, or null.</summary>
+        protected virtual string CatalogViews { get { return null; } }
+
+        public void Open()
+        {
+            Inner.Open();
+            if (CatalogViews != null)
+                using (SQLiteCommand views = new SQLiteCommand(CatalogViews, Inner))
+                    views.ExecuteNonQuery();
+        }
 
         public void Close() { Inner.Close(); }
 
@@ -29,6 +38,9 @@ namespace SQLiteHandOn
         public int Size { get; set; }
         public ParameterDirection Direction { get; set; }
         public object Value { get; set; }
+
+        /// <summary>The name the SQLite parameter gets, which binds it to the token of that name in the text.</summary>
+        protected internal virtual string InnerName { get { return ParameterName; } }
     }
 
     public class SQLiteBackedParameterCollection<TParameter> where TParameter : SQLiteBackedParameter
@@ -63,7 +75,7 @@ namespace SQLiteHandOn
             SQLiteCommand command = new SQLiteCommand(CommandText, _connection.Inner, InnerTransaction);
             foreach (TParameter parameter in _parameters.Items)
             {
-                SQLiteParameter inner = new SQLiteParameter(parameter.ParameterName, parameter.DbType);
+                SQLiteParameter inner = new SQLiteParameter(parameter.InnerName, parameter.DbType);
                 inner.Size = parameter.Size;
                 inner.Direction = parameter.Direction;
                 inner.Value = parameter.Value;

@@ -82,7 +82,7 @@ namespace IxveVex.Interface
                 foreach (PropertyInfo propery in properties)
                 {
                     //如果属性的类型是Class类并且不是Sting类
-                    if (propery.DeclaringType.IsClass && (propery.PropertyType.Module.Name != "mscorlib.dll"))
+                    if (propery.PropertyType.IsClass && (propery.PropertyType.Module.Name != "mscorlib.dll"))
                     {
                         string childTableName = GetTableName(propery.PropertyType);
                         string childKeyFieldName = GetKeyFieldName(childTableName);
@@ -160,7 +160,8 @@ namespace IxveVex.Interface
         #region 将DataRow 值赋给属性
         /// <summary>
         /// Copies one row into entity, reading columns named
-        /// "&lt;sqlTableName&gt;_&lt;Property&gt;" to match the aliases from GetFieldsAsFields.
+        /// "&lt;sqlTableName&gt;_&lt;Property&gt;" to match the aliases from GetFieldsAsFields, or
+        /// named like the properties when sqlTableName is empty.
         /// </summary>
         private void SetPropertity(object entity, string sqlTableName, DataRow row, List<object> chiledEntityList)
         {
@@ -181,7 +182,7 @@ namespace IxveVex.Interface
 
                 //将属性值设置为字段值
                 if (row[fieldName] == DBNull.Value) continue;
-                if (!property.DeclaringType.IsClass || (property.PropertyType.Module.Name == "mscorlib.dll"))
+                if (!property.PropertyType.IsClass || (property.PropertyType.Module.Name == "mscorlib.dll"))
                 {
                     //类型不同
                     if (property.PropertyType.FullName.IndexOf(row[fieldName].GetType().Name) == -1 && property.PropertyType != row[fieldName].GetType())
@@ -318,7 +319,7 @@ namespace IxveVex.Interface
                     continue;
                 }
 
-                if (property.DeclaringType.IsClass && (property.PropertyType.Module.Name != "mscorlib.dll") && value != null)
+                if (property.PropertyType.IsClass && (property.PropertyType.Module.Name != "mscorlib.dll") && value != null)
                 {
                     //如果属性是一个Entity
                     Type type = value.GetType();
@@ -328,6 +329,9 @@ namespace IxveVex.Interface
 
                     value = value.GetType().GetProperty(keyFeildName).GetValue(value, null);
                 }
+                // An enum is stored as its number, which is what loading reads back.
+                if (property.PropertyType.IsEnum)
+                    value = Convert.ChangeType(value, Enum.GetUnderlyingType(property.PropertyType));
                 // byte[] values are marked Binary so the provider does not pick a type from the
                 // value.
                 if (property.PropertyType == typeof(byte[]))
@@ -522,20 +526,22 @@ namespace IxveVex.Interface
             return ExecuteNonQuery(sqlCommand, keyValue) > 0;
         }
         /// <summary>
-        /// Fills one T per row from "t_Main_" columns; with getChildData each non-null child is
-        /// then filled again from its "t_&lt;Property&gt;_" columns.
+        /// Fills one T per row from "t_Main_" columns, or from columns named like the properties
+        /// when the result has no "t_Main_" column; with getChildData each non-null child is then
+        /// filled again from its "t_&lt;Property&gt;_" columns.
         /// </summary>
         public List<T> DataTableToEntity<T>(DataTable dt, bool getChildData) where T : class, new()
         {
             List<T> entityList = new List<T>();
             List<object> chiledEntityList = new List<object>();//记录子实体类
+            string mainTableName = dt.Columns.Cast<DataColumn>().Any(column => column.ColumnName.StartsWith("t_Main_")) ? "t_Main" : null;
             foreach (DataRow row in dt.Rows)
             {
                 try
                 {
                     T entity = new T();
                     Type entityType = entity.GetType();
-                    SetPropertity(entity, "t_Main", row, chiledEntityList);
+                    SetPropertity(entity, mainTableName, row, chiledEntityList);
                     if (getChildData)
                     {
                         PropertyInfo[] properties = entityType.GetProperties();

@@ -81,14 +81,20 @@ namespace IxveVex.MSSQL
             if (_sqlTran == null)
             {
                 ConnectionOpen();
-                SqlCommand cmd = new SqlCommand(sqlCommand, _conn);
-                AddParameter(cmd, parameters);
-                // The transaction branch below must set cmd.Transaction, because SqlClient rejects
-                // commands on a connection with a pending transaction unless they carry it.
-                SqlDataReader reader = cmd.ExecuteReader();
-                dt.Load(reader);
-                reader.Close();
-                ConnectionClose();
+                try
+                {
+                    SqlCommand cmd = new SqlCommand(sqlCommand, _conn);
+                    AddParameter(cmd, parameters);
+                    // The transaction branch below must set cmd.Transaction, because SqlClient rejects
+                    // commands on a connection with a pending transaction unless they carry it.
+                    SqlDataReader reader = cmd.ExecuteReader();
+                    dt.Load(reader);
+                    reader.Close();
+                }
+                finally
+                {
+                    ConnectionClose();
+                }
                 return dt;
             }
             else
@@ -104,8 +110,9 @@ namespace IxveVex.MSSQL
         }
 
         /// <summary>
-        /// Always opens and closes the connection, even during a transaction. Each first-column
-        /// value is cast to string, so non-string or NULL cells throw.
+        /// Outside a transaction opens and closes the connection; inside one the command carries
+        /// the transaction and the connection stays open. NULL cells are skipped and other
+        /// first-column values are turned into strings.
         /// </summary>
         public override List<String> ExecuteAsStringList(string commandText, params Parameter[] parameters)
         {
@@ -113,15 +120,25 @@ namespace IxveVex.MSSQL
 
             DataTable dt = new DataTable();
             ConnectionOpen();
-            SqlCommand cmd = new SqlCommand(commandText, _conn);
-            AddParameter(cmd, parameters);
-            SqlDataReader reader = cmd.ExecuteReader();
-            dt.Load(reader);
-            reader.Close();
-            ConnectionClose();
+            try
+            {
+                SqlCommand cmd = new SqlCommand(commandText, _conn);
+                cmd.Transaction = _sqlTran;
+                AddParameter(cmd, parameters);
+                SqlDataReader reader = cmd.ExecuteReader();
+                dt.Load(reader);
+                reader.Close();
+            }
+            finally
+            {
+                if (_sqlTran == null)
+                    ConnectionClose();
+            }
             foreach (DataRow dr in dt.Rows)
             {
-                result.Add((string)dr[0]);
+                if (dr[0] == DBNull.Value)
+                    continue;
+                result.Add(dr[0].ToString());
             }
             return result;
         }
@@ -132,11 +149,17 @@ namespace IxveVex.MSSQL
             {
                 int result = 0;
                 ConnectionOpen();
-                SqlCommand cmd = new SqlCommand(commandText, _conn);
-                AddParameter(cmd, parameters);
-                // Returns the affected-row count; statements with no row effect give -1.
-                result = cmd.ExecuteNonQuery();
-                ConnectionClose();
+                try
+                {
+                    SqlCommand cmd = new SqlCommand(commandText, _conn);
+                    AddParameter(cmd, parameters);
+                    // Returns the affected-row count; statements with no row effect give -1.
+                    result = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    ConnectionClose();
+                }
                 return result;
             }
             else
@@ -156,11 +179,17 @@ namespace IxveVex.MSSQL
             {
                 Object result = null;
                 ConnectionOpen();
-                SqlCommand cmd = new SqlCommand(commandText, _conn);
-                AddParameter(cmd, parameters);
-                // Returns the first column of the first row, or null when no rows come back.
-                result = cmd.ExecuteScalar();
-                ConnectionClose();
+                try
+                {
+                    SqlCommand cmd = new SqlCommand(commandText, _conn);
+                    AddParameter(cmd, parameters);
+                    // Returns the first column of the first row, or null when no rows come back.
+                    result = cmd.ExecuteScalar();
+                }
+                finally
+                {
+                    ConnectionClose();
+                }
                 return result;
             }
             else
@@ -176,14 +205,15 @@ namespace IxveVex.MSSQL
 
         /// <summary>
         /// Any open failure, including a bad connection string, yields false instead of an
-        /// exception.
+        /// exception. A transaction's connection is left open.
         /// </summary>
         public override Boolean TestConnectionState()
         {
             try
             {
                 ConnectionOpen();
-                ConnectionClose();
+                if (_sqlTran == null)
+                    ConnectionClose();
                 return true;
             }
             catch

@@ -4,6 +4,7 @@ using System.Data.OleDb;
 using System.Data;
 using IxveVex.Interface;
 using System.Data.OracleClient;
+using System.Text.RegularExpressions;
 
 namespace IxveVex.Oracle
 {
@@ -43,8 +44,10 @@ namespace IxveVex.Oracle
             foreach (Parameter paraStruct in parameters)
             {
                 OracleParameter parameter = new OracleParameter();
-                // A name without "@" gets one added, so "id" and "@id" give the same parameter.
-                parameter.ParameterName = paraStruct.name.StartsWith("@") ? paraStruct.name : "@" + paraStruct.name;
+                // Oracle binds by colon names: "id", "@id" and ":id" all give the parameter "id",
+                // and its "@id" in the text becomes ":id".
+                parameter.ParameterName = paraStruct.name.TrimStart('@', ':');
+                cmd.CommandText = Regex.Replace(cmd.CommandText, "@" + parameter.ParameterName + @"\b", ":" + parameter.ParameterName);
                 parameter.DbType = paraStruct.type;
                 parameter.Size = paraStruct.size;
                 parameter.Direction = paraStruct.Direction;
@@ -93,7 +96,7 @@ namespace IxveVex.Oracle
                 {
                     continue;
                 }
-                list.Add((string)row[0]);
+                list.Add(row[0].ToString());
             }
             return list;
         }
@@ -102,25 +105,36 @@ namespace IxveVex.Oracle
         public override int ExecuteNonQuery(string commandText, params Parameter[] parameters)
         {
             this.Open();
-            OracleCommand cmd = new OracleCommand(commandText, _conn);
-            cmd.CommandText = commandText;
-            this.AddParameter(cmd, parameters);
-            int result = cmd.ExecuteNonQuery();
-            // The connection is only closed when the command succeeds; after an exception it stays
-            // open, and Open leaves an open connection as it is.
-            this.Close();
-            return result;
+            try
+            {
+                OracleCommand cmd = new OracleCommand(commandText, _conn);
+                cmd.CommandText = commandText;
+                this.AddParameter(cmd, parameters);
+                int result = cmd.ExecuteNonQuery();
+                return result;
+            }
+            finally
+            {
+                // The connection is closed whether the command succeeds or throws.
+                this.Close();
+            }
         }
 
         public override object ExecuteScalar(string commandText, params Parameter[] parameters)
         {
             this.Open();
-            OracleCommand cmd = new OracleCommand(commandText, _conn);
-            cmd.CommandText = commandText;
-            this.AddParameter(cmd, parameters);
-            object result = cmd.ExecuteScalar();
-            this.Close();
-            return result;
+            try
+            {
+                OracleCommand cmd = new OracleCommand(commandText, _conn);
+                cmd.CommandText = commandText;
+                this.AddParameter(cmd, parameters);
+                object result = cmd.ExecuteScalar();
+                return result;
+            }
+            finally
+            {
+                this.Close();
+            }
         }
         #endregion
 
@@ -145,9 +159,8 @@ namespace IxveVex.Oracle
  
             // The key column is taken from the first row whose pk value is "1", so for a composite
             // key only the first key column is returned.
-            DataTable table = this.ExecuteAsDataTable(string.Format("PRAGMA TABLE_INFO({0})", tableName));
+            DataTable table = this.ExecuteAsDataTable("SELECT cols.column_name AS name, cols.position AS pk FROM user_constraints cons JOIN user_cons_columns cols ON cons.constraint_name = cols.constraint_name WHERE cons.constraint_type = 'P' AND cols.table_name = :tableName", new Parameter("tableName", tableName));
             // 取得数据库Schema定义
-            // id  cid name type notnull dflt_value pk
             foreach (DataRow row in table.Rows)
             {
                 if (row["pk"].ToString() == "1")

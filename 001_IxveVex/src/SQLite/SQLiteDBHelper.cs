@@ -97,7 +97,7 @@ namespace IxveVex.SQLite
                 {
                     continue;
                 }
-                list.Add((string)row[0]);
+                list.Add(row[0].ToString());
             }
             return list;
         }
@@ -106,25 +106,36 @@ namespace IxveVex.SQLite
         public override int ExecuteNonQuery(string commandText, params Parameter[] parameters)
         {
             this.Open();
-            SQLiteCommand cmd = new SQLiteCommand(_conn);
-            cmd.CommandText = commandText;
-            this.AddParameter(cmd, parameters);
-            int result = cmd.ExecuteNonQuery();
-            // The connection is only closed when the command succeeds; after an exception it stays
-            // open, and Open leaves an open connection as it is.
-            this.Close();
-            return result;
+            try
+            {
+                SQLiteCommand cmd = new SQLiteCommand(_conn);
+                cmd.CommandText = commandText;
+                this.AddParameter(cmd, parameters);
+                int result = cmd.ExecuteNonQuery();
+                return result;
+            }
+            finally
+            {
+                // The connection is closed whether the command succeeds or throws.
+                this.Close();
+            }
         }
 
         public override object ExecuteScalar(string commandText, params Parameter[] parameters)
         {
             this.Open();
-            SQLiteCommand cmd = new SQLiteCommand(_conn);
-            cmd.CommandText = commandText;
-            this.AddParameter(cmd, parameters);
-            object result = cmd.ExecuteScalar();
-            this.Close();
-            return result;
+            try
+            {
+                SQLiteCommand cmd = new SQLiteCommand(_conn);
+                cmd.CommandText = commandText;
+                this.AddParameter(cmd, parameters);
+                object result = cmd.ExecuteScalar();
+                return result;
+            }
+            finally
+            {
+                this.Close();
+            }
         }
         #endregion
 
