@@ -236,7 +236,6 @@ namespace SqlCe
         public override string GetKeyFieldName(string tableName)
         {
             
-            string keyName = null;
             // Brackets quote the table name and any "]" is doubled so the name stays one
             // identifier. "WHERE 1=2" returns no rows, so only the schema is read. A null name
             // becomes an empty identifier.
@@ -248,8 +247,7 @@ namespace SqlCe
             DataColumn[] dcs = dt.PrimaryKey;
             // When the key spans several columns, only the first one is returned below.
             if (dcs.Length == 0) throw new Exception("未在表 "+ tableName +" 中找到主键，请确认该表是否有主键？");
-            keyName=dcs[0].ColumnName;
-            return keyName;
+            return dcs[0].ColumnName;
         }
         #region 基于有事务的数据库操作
         public  void TransactionBegin() 

@@ -79,21 +79,21 @@ namespace IxveVex.Interface
             if (getChildData)
             {
                 PropertyInfo[] properties = type.GetProperties();
-                foreach (PropertyInfo propery in properties)
+                foreach (PropertyInfo property in properties)
                 {
-                    //如果属性的类型是Class类并且不是Sting类
-                    if (propery.PropertyType.IsClass && (propery.PropertyType.Module.Name != "mscorlib.dll"))
+                    //如果属性的类型是Class类并且不是String类
+                    if (property.PropertyType.IsClass && (property.PropertyType.Module.Name != "mscorlib.dll"))
                     {
-                        string childTableName = GetTableName(propery.PropertyType);
+                        string childTableName = GetTableName(property.PropertyType);
                         string childKeyFieldName = GetKeyFieldName(childTableName);
 
-                        string childSelectCommand = GetFieldsAsFields(propery.PropertyType, "t_" + propery.Name);
+                        string childSelectCommand = GetFieldsAsFields(property.PropertyType, "t_" + property.Name);
                         if (childSelectCommand != null)
                             selectCommand = selectCommand + "," + childSelectCommand;
 
                         // The parent column must carry the property's name and hold the child's
                         // key, e.g. property Dept joins t_Main.[Dept] = t_Dept.[Id].
-                        fromCommand = fromCommand + " LEFT JOIN [" + childTableName + "] t_" + propery.Name + " ON t_Main.[" + propery.Name + "] = t_" + propery.Name + ".[" + childKeyFieldName + "]";
+                        fromCommand = fromCommand + " LEFT JOIN [" + childTableName + "] t_" + property.Name + " ON t_Main.[" + property.Name + "] = t_" + property.Name + ".[" + childKeyFieldName + "]";
                     }
                 }
             }
@@ -163,7 +163,7 @@ namespace IxveVex.Interface
         /// "&lt;sqlTableName&gt;_&lt;Property&gt;" to match the aliases from GetFieldsAsFields, or
         /// named like the properties when sqlTableName is empty.
         /// </summary>
-        private void SetPropertity(object entity, string sqlTableName, DataRow row, List<object> chiledEntityList)
+        private void SetProperty(object entity, string sqlTableName, DataRow row, List<object> childEntityList)
         {
             Type entityType = entity.GetType();
             PropertyInfo[] properties = entityType.GetProperties();
@@ -217,23 +217,23 @@ namespace IxveVex.Interface
                     // The child type needs a public parameterless constructor, or GetConstructor
                     // returns null and the Invoke call fails.
                     object childEntity = property.PropertyType.GetConstructor(new Type[0]).Invoke(null);
-                    if (chiledEntityList != null)
-                        chiledEntityList.Add(childEntity);
+                    if (childEntityList != null)
+                        childEntityList.Add(childEntity);
                     Type childEntityType = childEntity.GetType();
 
-                    PropertyInfo childKeyPropety = childEntityType.GetProperty(childKeyFieldName);
+                    PropertyInfo childKeyProperty = childEntityType.GetProperty(childKeyFieldName);
 
 
 
                     Type childDataRowKeyType = row[fieldName].GetType();
                     // The key column value type must equal the child key property type exactly,
                     // with no conversion.
-                    if (childKeyPropety.PropertyType != childDataRowKeyType)
+                    if (childKeyProperty.PropertyType != childDataRowKeyType)
                     {
-                        throw new Exception(entityType.FullName + "." + property.Name + "." + childKeyFieldName + " 属性是 " + childKeyPropety.PropertyType.FullName + " ，无法与数据库表 " + childTableName + " 字段 " + property.Name + " 类型 " + childDataRowKeyType.FullName + " 进行匹配。");
+                        throw new Exception(entityType.FullName + "." + property.Name + "." + childKeyFieldName + " 属性是 " + childKeyProperty.PropertyType.FullName + " ，无法与数据库表 " + childTableName + " 字段 " + property.Name + " 类型 " + childDataRowKeyType.FullName + " 进行匹配。");
                     }
 
-                    childKeyPropety.SetValue(childEntity, row[fieldName], null);
+                    childKeyProperty.SetValue(childEntity, row[fieldName], null);
                     property.SetValue(entity, childEntity, null);
 
                 }
@@ -258,7 +258,7 @@ namespace IxveVex.Interface
 
         /// <summary>
         /// Produces "alias.[Prop] AS alias_Prop" for every unfiltered property; an alias can't
-        /// reach past this naming, since SetPropertity reads the same form.
+        /// reach past this naming, since SetProperty reads the same form.
         /// </summary>
         internal string GetFieldsAsFields(Type entityType, string tableName)
         {
@@ -290,7 +290,7 @@ namespace IxveVex.Interface
 
         }
 
-        private Parameter[] GetParaemters<T>(T entity, bool isUpdate) where T : class, new()
+        private Parameter[] GetParameters<T>(T entity, bool isUpdate) where T : class, new()
         {
             List<Parameter> paraList = new List<Parameter>();
 
@@ -325,9 +325,9 @@ namespace IxveVex.Interface
                     Type type = value.GetType();
                     //将name修改为对应表的key值
                     string tableName = GetTableName(type);
-                    string keyFeildName = GetKeyFieldName(tableName);
+                    string keyFieldName = GetKeyFieldName(tableName);
 
-                    value = value.GetType().GetProperty(keyFeildName).GetValue(value, null);
+                    value = value.GetType().GetProperty(keyFieldName).GetValue(value, null);
                 }
                 // An enum is stored as its number, which is what loading reads back.
                 if (property.PropertyType.IsEnum)
@@ -336,10 +336,10 @@ namespace IxveVex.Interface
                 // value.
                 if (property.PropertyType == typeof(byte[]))
                 {
-                    paraList.Add(new Parameter("@" + property.Name.ToString(), value, DbType.Binary));
+                    paraList.Add(new Parameter("@" + property.Name, value, DbType.Binary));
                 }
                 else
-                    paraList.Add(new Parameter("@" + property.Name.ToString(), value));
+                    paraList.Add(new Parameter("@" + property.Name, value));
             }
             return paraList.ToArray();
 
@@ -412,35 +412,30 @@ namespace IxveVex.Interface
 
         public List<T> GetBySQL<T>(string sqlWhereText, bool getChildData, params object[] parameters) where T : class, new()
         {
-            string tableName = GetTableName<T>();
             string selectCommand = GetSelectCommand<T>(sqlWhereText, getChildData);
             return ExecuteAsEntityList<T>(selectCommand, getChildData, parameters);
         }
 
         public List<T> GetBySQL<T>(string sqlWhereText, params Parameter[] parameters) where T : class, new()
         {
-            string tableName = GetTableName<T>();
             string selectCommand = GetSelectCommand<T>(sqlWhereText, false);
             return ExecuteAsEntityList<T>(selectCommand, parameters);
         }
 
         public List<T> GetBySQL<T>(string sqlWhereText, params object[] parameters) where T : class, new()
         {
-            string tableName = GetTableName<T>();
             string selectCommand = GetSelectCommand<T>(sqlWhereText, false);
             return ExecuteAsEntityList<T>(selectCommand, false, parameters);
         }
 
         public List<T> GetBySQL<T>(string sqlWhereText,bool getChildData) where T : class, new()
         {
-            string tableName = GetTableName<T>();
             string selectCommand = GetSelectCommand<T>(sqlWhereText, getChildData);
             return this.ExecuteAsEntityList<T>(selectCommand, getChildData);
         }
 
         public List<T> GetBySQL<T>(bool getChildData) where T : class, new()
         {
-            string tableName = GetTableName<T>();
             string selectCommand = GetSelectCommand<T>(null, getChildData);
             return this.ExecuteAsEntityList<T>(selectCommand, getChildData);
         }
@@ -482,7 +477,7 @@ namespace IxveVex.Interface
             PropertyInfo[] properties = typeof(T).GetProperties();
 
             string sqlCommand = string.Format("INSERT INTO [{0}]({1}) VALUES({2})", tableName, GetFieldNames(properties, ExecuteType.Insert), GetFieldNames(properties, ExecuteType.Insert, "@"));
-            return ExecuteNonQuery(sqlCommand, GetParaemters<T>(entity, false)) > 0;
+            return ExecuteNonQuery(sqlCommand, GetParameters<T>(entity, false)) > 0;
         }
 
         public bool Update<T>(T entity) where T : class , new()
@@ -514,7 +509,7 @@ namespace IxveVex.Interface
             // The key field is matched by a parameter of the same name, so the entity must expose
             // a property named like the key column.
             string sqlCommand = string.Format("Update {0} SET {1} WHERE [{2}] = @{2}", tableName, updateCommand, GetKeyFieldName<T>());
-            return ExecuteNonQuery(sqlCommand, GetParaemters<T>(entity, true)) > 0;
+            return ExecuteNonQuery(sqlCommand, GetParameters<T>(entity, true)) > 0;
         }
 
         public bool Delete<T>(object keyValue) where T : class, new()
@@ -533,7 +528,7 @@ namespace IxveVex.Interface
         public List<T> DataTableToEntity<T>(DataTable dt, bool getChildData) where T : class, new()
         {
             List<T> entityList = new List<T>();
-            List<object> chiledEntityList = new List<object>();//记录子实体类
+            List<object> childEntityList = new List<object>();//记录子实体类
             string mainTableName = dt.Columns.Cast<DataColumn>().Any(column => column.ColumnName.StartsWith("t_Main_")) ? "t_Main" : null;
             foreach (DataRow row in dt.Rows)
             {
@@ -541,24 +536,24 @@ namespace IxveVex.Interface
                 {
                     T entity = new T();
                     Type entityType = entity.GetType();
-                    SetPropertity(entity, mainTableName, row, chiledEntityList);
+                    SetProperty(entity, mainTableName, row, childEntityList);
                     if (getChildData)
                     {
                         PropertyInfo[] properties = entityType.GetProperties();
-                        foreach (PropertyInfo propery in properties)
+                        foreach (PropertyInfo property in properties)
                         {
-                            //如果属性的类型是Class类并且不是Sting类
-                            if (propery.PropertyType.IsClass && (propery.PropertyType.Module.Name != "mscorlib.dll"))
+                            //如果属性的类型是Class类并且不是String类
+                            if (property.PropertyType.IsClass && (property.PropertyType.Module.Name != "mscorlib.dll"))
                             {
-                                object childEntity = entityType.GetProperty(propery.Name).GetValue(entity, null);
+                                object childEntity = entityType.GetProperty(property.Name).GetValue(entity, null);
                                 if (childEntity != null)
-                                    SetPropertity(childEntity, "t_" + propery.Name, row, null);
+                                    SetProperty(childEntity, "t_" + property.Name, row, null);
                             }
                         }
                     }
                     // The child list only collects objects for one row and is emptied before the
                     // next row.
-                    chiledEntityList.Clear();
+                    childEntityList.Clear();
                     entityList.Add(entity);
 
                 }

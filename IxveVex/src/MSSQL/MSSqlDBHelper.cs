@@ -228,7 +228,6 @@ namespace IxveVex.MSSQL
         /// </summary>
         public override string GetKeyFieldName(string tableName)
         {
-            string result = null;
             String sqlData = @"    SELECT  c.name
       FROM    sysindexes i
              JOIN sysindexkeys k ON i.id = k.id
@@ -248,8 +247,7 @@ namespace IxveVex.MSSQL
             // A table with no primary key returns no rows, so ExecuteScalar gives null.
             if (obj == null)
                 throw new Exception("未在表 " + tableName + " 中找到主键，请确认该表是否有主键？");
-            result = obj.ToString();
-            return result;
+            return obj.ToString();
         }
 
         #region ITransaction 成员

@@ -108,7 +108,6 @@ namespace IxveVex.Oracle
             try
             {
                 OracleCommand cmd = new OracleCommand(commandText, _conn);
-                cmd.CommandText = commandText;
                 this.AddParameter(cmd, parameters);
                 int result = cmd.ExecuteNonQuery();
                 return result;
@@ -126,7 +125,6 @@ namespace IxveVex.Oracle
             try
             {
                 OracleCommand cmd = new OracleCommand(commandText, _conn);
-                cmd.CommandText = commandText;
                 this.AddParameter(cmd, parameters);
                 object result = cmd.ExecuteScalar();
                 return result;
