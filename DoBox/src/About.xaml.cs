@@ -31,14 +31,14 @@ namespace DoBox
             // The version comes from the file version resource of the running assembly, not from
             // the assembly version. FileVersionInfo reads it from the file path in Location.
             FileVersionInfo fileVersion = FileVersionInfo.GetVersionInfo(currentAssembly.Location);
-            String appVision = String.Format("{0}.{1}.{2}.{3}",
+            String appVersion = String.Format("{0}.{1}.{2}.{3}",
                 fileVersion.FileMajorPart ,
                 fileVersion.FileMinorPart,
                 fileVersion.FileBuildPart,
                 fileVersion.FilePrivatePart
                 );
 
-            txtVersion.Text = appVision;
+            txtVersion.Text = appVersion;
         }
 
         /// <summary>

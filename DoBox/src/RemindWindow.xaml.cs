@@ -72,7 +72,7 @@ namespace DoBox
         /// <param name="obj"></param>
         private void _viewModel_EditDoItemChanged(DoItem obj)
         {
-            UpdateConttroDoItem(obj);
+            UpdateControlDoItem(obj);
         }
 
         /// <summary>
@@ -124,10 +124,10 @@ namespace DoBox
                 if (plMain.Children[i] is About)
                     return;
 
-            About setting = new About(plMain);
-            Storyboards storyboards = new Storyboards(setting);
+            About about = new About(plMain);
+            Storyboards storyboards = new Storyboards(about);
             storyboards.Move(new Thickness(0, this.Height, 0, 0), new Thickness(0));
-            plMain.Children.Add(setting);
+            plMain.Children.Add(about);
         }
 
         private void btnSetting_Click_1(object sender, RoutedEventArgs e)
@@ -205,7 +205,7 @@ namespace DoBox
         /// 更新相应的控件
         /// </summary>
         /// <param name="item"></param>
-        private void UpdateConttroDoItem(DoItem item)
+        private void UpdateControlDoItem(DoItem item)
         {
             // Removing first avoids a duplicate row. Re-adding places the item by its current
             // IsCompleted.

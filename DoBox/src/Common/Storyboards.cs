@@ -78,23 +78,23 @@ namespace DoBox.Common
 
             // These are the two intermediate margins of a three-step slide with a bounce. Each
             // step lasts 0.1 s, so a Move takes 0.3 s in total.
-            Thickness overTime = new Thickness();
-            Thickness backTime = new Thickness();
+            Thickness overMargin = new Thickness();
+            Thickness backMargin = new Thickness();
 
             // If every side shrinks, the margins are scaled from the start value. Example: from
             // (0,500,0,0) to 0 passes (0,75,0,0), then (0,15,0,0), then reaches 0.
             if (from.Left >= to.Left && from.Top >= to.Top && from.Right >= to.Right && from.Bottom >= to.Bottom)
             {
-                overTime = new Thickness(from.Left / 100 * 15, from.Top / 100 * 15, from.Right / 100 * 15, from.Bottom / 100 * 15);
-                backTime = new Thickness(from.Left / 100 * 3, from.Top / 100 * 3, from.Right / 100 * 3, from.Bottom / 100 * 3);
+                overMargin = new Thickness(from.Left / 100 * 15, from.Top / 100 * 15, from.Right / 100 * 15, from.Bottom / 100 * 15);
+                backMargin = new Thickness(from.Left / 100 * 3, from.Top / 100 * 3, from.Right / 100 * 3, from.Bottom / 100 * 3);
             }
             else
             {
                 // Otherwise they are scaled from the end value. Example: from 0 to (0,500,0,0)
                 // passes (0,425,0,0), then (0,485,0,0), then reaches (0,500,0,0). A side whose
                 // start and end are both nonzero jumps rather than sliding smoothly.
-                overTime = new Thickness(to.Left / 100 * 85, to.Top / 100 * 85, to.Right / 100 * 85, to.Bottom / 100 * 85);
-                backTime = new Thickness(to.Left / 100 * 97, to.Top / 100 * 97, to.Right / 100 * 97, to.Bottom / 100 * 97);
+                overMargin = new Thickness(to.Left / 100 * 85, to.Top / 100 * 85, to.Right / 100 * 85, to.Bottom / 100 * 85);
+                backMargin = new Thickness(to.Left / 100 * 97, to.Top / 100 * 97, to.Right / 100 * 97, to.Bottom / 100 * 97);
             }
 
 
@@ -105,7 +105,7 @@ namespace DoBox.Common
             animation_Over.From = from;
 
             //指定结束值
-            animation_Over.To = overTime;
+            animation_Over.To = overMargin;
 
             //指定动画时长
             animation_Over.Duration = new Duration(
@@ -127,7 +127,7 @@ namespace DoBox.Common
             animation_Over_Back.From = animation_Over.To;
 
             //指定结束值
-            animation_Over_Back.To = backTime;
+            animation_Over_Back.To = backMargin;
 
             //指定动画时长
             animation_Over_Back.Duration = new Duration(
